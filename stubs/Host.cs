@@ -49,7 +49,7 @@ namespace Silverlight {
 
         // One turn of the timer loop: each enabled timer ticks.
         public void Turn() {
-            foreach (HtmlTimer timer in timers.ToArray())
+            foreach (HtmlTimer timer in timers)
                 if (timer.Enabled) timer.RaiseTick();
         }
 
