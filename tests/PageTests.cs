@@ -25,7 +25,9 @@ public class PageTests {
         xaml.SetAttributeValue(x + "Class", "kala.Page;assembly=" + Path.GetFullPath(Src + "ClientBin/kala.dll"));
         string path = Path.GetTempFileName();
         xaml.Save(path);
-        return new Host(path);
+        Host host = new Host(path);
+        File.Delete(path);
+        return host;
     }
 
     static T Find<T>(Host host, string name) { return (T)host.Root.FindName(name); }
