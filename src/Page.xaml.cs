@@ -188,7 +188,7 @@ namespace kala {
                 rect.Width = w;
                 rect.Height = Height * 2;
                 SkewTransform skew = new SkewTransform();
-                skew.CenterX = 640 / r.Length;
+                skew.CenterX = CENTERX / r.Length;
                 rect.RenderTransform = skew;
                 r[i].rectangle = rect;
                 r[i].skew = skew;
