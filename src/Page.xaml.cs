@@ -214,9 +214,9 @@ namespace kala {
             // only t moves them, so the field loops every 10 s of audio.
             Random rnd = new Random(0x1234567);
             t -= (int)t; t = 1 - t;
-            Canvas lights = FindName("blobs") as Canvas;
+            Canvas blobCanvas = FindName("blobs") as Canvas;
             double opacity = 0.15;
-            if (lights != null) opacity *= lights.Opacity;
+            if (blobCanvas != null) opacity *= blobCanvas.Opacity;
             if (opacity == 0) return;
             for (int i = 0; i < blobs.Length; ++i) {
                 Ellipse e = blobs[i];
@@ -238,17 +238,17 @@ namespace kala {
             }
         }
 
-        void animateBars(SkewRectangle[] skew, double opacity, double d, double m, double s) {
-            for (int i = 0; i < skew.Length; ++i) {
-                Rectangle rect = skew[i].rectangle;
-                SkewTransform t = skew[i].skew;
-                t.AngleY = Math.Cos(d) * 30 * m;
+        void animateBars(SkewRectangle[] bars, double opacity, double d, double m, double s) {
+            for (int i = 0; i < bars.Length; ++i) {
+                Rectangle rect = bars[i].rectangle;
+                SkewTransform skew = bars[i].skew;
+                skew.AngleY = Math.Cos(d) * 30 * m;
                 double y = Math.Sin(d) * (220 * m / s);
                 // Each bar's phase advances by s * π / 16, so with s = 1 the 16 bars cover half a
                 // wave.
-                d += s * Math.PI * 1 / skew.Length;
+                d += s * Math.PI * 1 / bars.Length;
                 rect.Opacity = opacity;
-                rect.RenderTransform = t;
+                rect.RenderTransform = skew;
                 rect.SetValue(Canvas.TopProperty, y - CENTERY);
             }
         }
