@@ -127,12 +127,11 @@ namespace kala {
             }
 
             if (t < T0_WALL) {
-                double ts = audioPos.TotalSeconds;
                 animateBars(red, lights.Opacity * 1.0,
-                    5 + ts * 1.33, 0.6, 1.7);
+                    5 + t * 1.33, 0.6, 1.7);
                 animateBars(green, lights.Opacity * 0.6,
-                    ts, 0.5, 1);
-                animateBlobs(ts);
+                    t, 0.5, 1);
+                animateBlobs(t);
             } else if (t < T0_WALLIDLE) {
                 // pass
             } else if (t < T0_LOGO) {
@@ -246,7 +245,7 @@ namespace kala {
                 double y = Math.Sin(d) * (220 * m / s);
                 // Each bar's phase advances by s * π / 16, so with s = 1 the 16 bars cover half a
                 // wave.
-                d += s * Math.PI * 1 / bars.Length;
+                d += s * Math.PI / bars.Length;
                 rect.Opacity = opacity;
                 rect.RenderTransform = skew;
                 rect.SetValue(Canvas.TopProperty, y - CENTERY);
